@@ -1,0 +1,11 @@
+using Lordaren.InfraElevage.Process.Entities;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Lordaren.JobProcessing;
+
+public interface IJobDefinition
+{
+    JobType JobType { get; }
+
+    Task<JobResult> RunJobAsync(Job job, IServiceScope scope, CancellationToken cancellationToken);
+}

@@ -1,0 +1,27 @@
+using Lordaren.JobProcessing;
+using Lordaren.InfraElevage.Process.Entities;
+using Lordaren.InfraElevage.Process.StrongIds;
+using Lordaren.InfraElevage.Process;
+using GallaTor.Data;
+using GallaTor.Domain.Authorization.StrongIds;
+using Microsoft.Extensions.Logging;
+
+namespace Lordaren.Apps.JobRunner.Jobs;
+
+public class MajIcBelterexByProgJob : BaseMajIcBelterexJob
+{
+    public MajIcBelterexByProgJob()
+        : base(JobType.Create(new JobTypeId(111), 11, "Rechargement IC BELTEREX - A partir d'un programme.", "Recharge de l'infocentre BELTEREX à partir d'un programme."))
+    {
+    }
+
+    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, ILogger logger, CancellationToken cancellationToken)
+    {
+        ArgumentNullException.ThrowIfNull(jobOptions);
+
+        var programmeId = new InfraElevage.MajIC.StrongIds.ProgrammeId(jobOptions);
+
+        var result = await BaseMajIcBelterexJob.ReloadIcBelterexAsync(programmeId, userId, serviceProvider, logger, cancellationToken);
+        return result;
+    }
+}

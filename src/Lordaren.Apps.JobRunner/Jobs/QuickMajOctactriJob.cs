@@ -1,0 +1,23 @@
+using Lordaren.JobProcessing;
+using Lordaren.InfraElevage.Process.Entities;
+using Lordaren.InfraElevage.Process.StrongIds;
+using Lordaren.ReloadProcess.Octagri;
+using GallaTor.Data;
+using GallaTor.Domain.Authorization.StrongIds;
+using Microsoft.Extensions.Logging;
+
+namespace Lordaren.Apps.JobRunner.Jobs;
+
+public class QuickMajOctactriJob : BaseMajOctactriJob
+{
+    public QuickMajOctactriJob()
+        : base(JobType.Create(new JobTypeId(101), 10, "Rechargement OCTAGRI - Mode différentiel.", "Recharge OCTAGRI en récupérant les données modifiées depuis de dernier rechargement."))
+    {
+    }
+
+    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, ILogger logger, CancellationToken cancellationToken)
+    {
+        var result = await BaseMajOctactriJob.ReloadOctagriAsync(ModeRechargementOctagri.Differential, serviceProvider, logger, cancellationToken);
+        return result;
+    }
+}
