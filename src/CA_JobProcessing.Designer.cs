@@ -57,6 +57,15 @@ namespace Lordaren.JobProcessing {
         }
         
         /// <summary>
+        ///   Recherche une chaîne localisée semblable à Impossible de créer une instance de la définition de job &apos;{0}&apos;..
+        /// </summary>
+        internal static string JobDefinitionStore_CreateInstance_Failed {
+            get {
+                return ResourceManager.GetString("JobDefinitionStore_CreateInstance_Failed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Recherche une chaîne localisée semblable à Aucune définition de job n&apos;a été trouvée pour le TypeID '{0}'..
         /// </summary>
         internal static string MissingJobDefinitionException_Message {

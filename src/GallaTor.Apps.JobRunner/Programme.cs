@@ -1,4 +1,3 @@
-using GallaTor.Data.Repositories.Exceptions;
 using GallaTor.Domain.Authentication.DTOs;
 using GallaTor.Extensions;
 using GallaTor.Hosting;
@@ -9,11 +8,12 @@ using GallaTor.Net.Http.Exceptions;
 using GallaTor.Serilog;
 using Lordaren.ApiCalls;
 using Lordaren.Core.Security;
-using Lordaren.Domain.DTOs.Core.Relatives;
 using Lordaren.InfraElevage.Process.DTOs;
-using Lordaren.InfraElevage.Process.Entities;
+using Lordaren.InfraElevage.Process;
+using Lordaren.InfraElevage.Process.DataModels;
 using Lordaren.InfraElevage.Process.StrongIds;
-using Lordaren.JobProcessing;
+using Lordaren.InfraElevage.JobProcessing;
+using GallaTor.Monitoring;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -26,7 +26,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Exception = System.Exception;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
-using GallaTor.Core.HasMessages;
 
 namespace Lordaren.Apps.JobRunner
 {
@@ -206,7 +205,7 @@ namespace Lordaren.Apps.JobRunner
 
             logger.LogInformation("Démarrage du job '{Id}' de type '{Name}'", jobView.Id, jobView.JobTypeName);
             var job = _mapper.Map<Job>(jobView);
-            var result = await jobDefinition.RunJobAsync(job, scope, stoppingToken);
+            var result = await jobDefinition.RunJobAsync(job, scope, new TickProgress(), stoppingToken);
 
             var jobFinishRequest = _mapper.Map<JobFinishRequest>(result);
             var duration = (DateTimeOffset.UtcNow - job.StartTime).Value;

@@ -1,4 +1,5 @@
-using Lordaren.InfraElevage.Process.Entities;
+using Lordaren.InfraElevage.Process;
+using Lordaren.InfraElevage.Process.DataModels;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Lordaren.JobProcessing;

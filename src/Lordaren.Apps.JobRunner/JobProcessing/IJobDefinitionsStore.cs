@@ -1,3 +1,5 @@
+using Lordaren.InfraElevage.JobProcessing;
+
 namespace Lordaren.JobProcessing;
 
 public interface IJobDefinitionsStore

@@ -1,15 +1,10 @@
-using Lordaren.InfraElevage.Process.Entities;
-using Lordaren.JobProcessing;
-using Lordaren.ReloadProcess.Muse.Query;
-using Lordaren.ReloadProcess.Octagri.Query;
-using Lordaren.ReloadProcess.Octagri.QueryValidator;
-using GallaTor.Core.ValidationResults;
-using GallaTor.Data;
+using Lordaren.InfraElevage.JobProcessing;
 using GallaTor.Domain.Authorization.StrongIds;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Serilog.Context;
 using Lordaren.InfraElevage.Process;
+using Lordaren.InfraElevage.Process.DataModels;
 using Lordaren.ReloadProcess.Infocentre;
 
 namespace Lordaren.Apps.JobRunner.Jobs;

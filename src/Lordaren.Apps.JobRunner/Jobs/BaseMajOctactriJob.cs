@@ -1,15 +1,10 @@
-using Lordaren.InfraElevage.Process.Entities;
-using Lordaren.JobProcessing;
-using Lordaren.ReloadProcess.Muse.Query;
+using Lordaren.InfraElevage.JobProcessing;
 using Lordaren.ReloadProcess.Octagri;
-using Lordaren.ReloadProcess.Octagri.Query;
-using Lordaren.ReloadProcess.Octagri.QueryValidator;
-using GallaTor.Core.ValidationResults;
-using GallaTor.Data;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Serilog.Context;
 using Lordaren.InfraElevage.Process;
+using Lordaren.InfraElevage.Process.DataModels;
 
 namespace Lordaren.Apps.JobRunner.Jobs;
 

@@ -385,7 +385,7 @@ public abstract class BaseSyncJob : BaseJobDefinition
 	#endregion
 	
 	#region Types internes
-	protected sealed record TableInfo(DBId SourceDbId, string DestSchema, string DestTableName, int ElementId, bool ShrinkDatabase,
+	protected sealed record TableInfo(DBId SourceDbId, string DestSchema, string DestTableName, int ElementId = 0, bool ShrinkDatabase = false,
 	                                  List<SqlBulkCopyColumnMapping>? Mappings = null);
 	#endregion
 }

@@ -1,11 +1,11 @@
 using Lordaren.Core.Data;
-using Lordaren.JobProcessing;
-using Lordaren.InfraElevage.Process.Entities;
+using Lordaren.InfraElevage.JobProcessing;
+using GallaTor.Monitoring;
+using Lordaren.InfraElevage.Process;
+using Lordaren.InfraElevage.Process.DataModels;
 using Lordaren.InfraElevage.Process.StrongIds;
-using GallaTor.Data;
 using GallaTor.Data.Migration;
 using GallaTor.Domain.Authorization.StrongIds;
-using Microsoft.Extensions.Logging;
 using Serilog.Context;
 
 namespace Lordaren.Apps.JobRunner.Jobs;
@@ -17,7 +17,7 @@ public class DbMigrationJob : BaseJobDefinition
     {
     }
 
-    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, ILogger logger, CancellationToken cancellationToken)
+    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
         var taskGuid = Guid.NewGuid();
         using (LogContext.PushProperty("TaskInfo", $"(Migration DBs:{taskGuid})"))
@@ -40,31 +40,31 @@ public class DbMigrationJob : BaseJobDefinition
                 case MigrationResult.Done:
                     message = "Le processus de migration des bases de données s'est terminé avec succès.";
                     jobResultCode = JobResultCode.Success;
-                    logger.LogInformation(message);
+                    LogInformation(message);
                     break;
 
                 case MigrationResult.NoNeed:
                     message = "Aucune migration des bases de données n'a été nécessaire car toutes les bases sont à jour.";
                     jobResultCode = JobResultCode.Success;
-                    logger.LogInformation(message);
+                    LogInformation(message);
                     break;
 
                 case MigrationResult.OneErrorOccured:
                     message = "Une erreur s'est produite lors du processus de migration des bases de données.";
                     jobResultCode = JobResultCode.Error;
-                    logger.LogError(message);
+                    LogError(message);
                     break;
 
                 case MigrationResult.CouldntMigrate:
                     message = "Le processus de migration des bases de données n'a pas pu aboutir.";
                     jobResultCode = JobResultCode.Error;
-                    logger.LogError(message);
+                    LogError(message);
                     break;
 
                 case MigrationResult.ApplicationMustRestart:
                     message = "Le processus de migration des bases de données doit redémarrer.";
                     jobResultCode = JobResultCode.Warning;
-                    logger.LogWarning(message);
+                    LogWarning(message);
                     break;
 
                 default:

@@ -1,8 +1,8 @@
-using Lordaren.JobProcessing;
-using Lordaren.InfraElevage.Process.Entities;
+using Lordaren.InfraElevage.JobProcessing;
+using GallaTor.Monitoring;
 using Lordaren.InfraElevage.Process.StrongIds;
 using Lordaren.InfraElevage.Process;
-using GallaTor.Data;
+using Lordaren.InfraElevage.Process.DataModels;
 using GallaTor.Domain.Authorization.StrongIds;
 using Microsoft.Extensions.Logging;
 
@@ -15,13 +15,13 @@ public class MajIcBelterexByProgJob : BaseMajIcBelterexJob
     {
     }
 
-    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, ILogger logger, CancellationToken cancellationToken)
+    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
         ArgumentNullException.ThrowIfNull(jobOptions);
 
         var programmeId = new InfraElevage.MajIC.StrongIds.ProgrammeId(jobOptions);
 
-        var result = await BaseMajIcBelterexJob.ReloadIcBelterexAsync(programmeId, userId, serviceProvider, logger, cancellationToken);
+        var result = await BaseMajIcBelterexJob.ReloadIcBelterexAsync(programmeId, userId, serviceProvider, Logger, cancellationToken);
         return result;
     }
 }

@@ -1,8 +1,8 @@
-using Lordaren.JobProcessing;
-using Lordaren.InfraElevage.Process.Entities;
+using Lordaren.InfraElevage.JobProcessing;
+using GallaTor.Monitoring;
 using Lordaren.InfraElevage.Process.StrongIds;
 using Lordaren.InfraElevage.Process;
-using GallaTor.Data;
+using Lordaren.InfraElevage.Process.DataModels;
 using GallaTor.Domain.Authorization.StrongIds;
 using Microsoft.Extensions.Logging;
 
@@ -15,7 +15,7 @@ public class MajIcBelterexManualJob : BaseMajIcBelterexJob
     {
     }
 
-    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, ILogger logger, CancellationToken cancellationToken)
+    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
         ArgumentNullException.ThrowIfNull(jobOptions);
 
@@ -33,7 +33,7 @@ public class MajIcBelterexManualJob : BaseMajIcBelterexJob
             elementIds.Add(elementId);
         }
 
-        var result = await BaseMajIcBelterexJob.ReloadIcBelterexAsync(elementIds, userId, serviceProvider, logger, cancellationToken);
+        var result = await BaseMajIcBelterexJob.ReloadIcBelterexAsync(elementIds, userId, serviceProvider, Logger, cancellationToken);
         return result;
     }
 }

@@ -1,8 +1,9 @@
-using Lordaren.JobProcessing;
-using Lordaren.InfraElevage.Process.Entities;
+using Lordaren.InfraElevage.JobProcessing;
+using GallaTor.Monitoring;
+using Lordaren.InfraElevage.Process;
+using Lordaren.InfraElevage.Process.DataModels;
 using Lordaren.InfraElevage.Process.StrongIds;
 using Lordaren.ReloadProcess.Octagri;
-using GallaTor.Data;
 using GallaTor.Domain.Authorization.StrongIds;
 using Microsoft.Extensions.Logging;
 
@@ -15,9 +16,9 @@ public class QuickMajOctactriJob : BaseMajOctactriJob
     {
     }
 
-    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, ILogger logger, CancellationToken cancellationToken)
+    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
-        var result = await BaseMajOctactriJob.ReloadOctagriAsync(ModeRechargementOctagri.Differential, serviceProvider, logger, cancellationToken);
+        var result = await BaseMajOctactriJob.ReloadOctagriAsync(ModeRechargementOctagri.Differential, serviceProvider, Logger, cancellationToken);
         return result;
     }
 }

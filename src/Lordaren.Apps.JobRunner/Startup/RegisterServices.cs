@@ -1,21 +1,14 @@
-using Lordaren.Elevage.MaJ;
 using GallaTor.Hosting;
-using Lordaren.Core.Security;
-using Lordaren.Apps.JobRunner.Jobs;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using GallaTor.Data.Startup;
-using Lordaren.ReloadProcess.Octagri;
-using Lordaren.ReloadProcess.Muse;
 using GallaTor.Net.Http;
 using GallaTor.Net.Http.Config;
 using GallaTor.Net.Http.Authentication.Jwt;
 using Lordaren.ApiCalls;
-using GallaTor.Domain.Startup;
-using Lordaren.JobProcessing.Startup;
+using Lordaren.InfraElevage.JobProcessing.Startup;
 using GallaTor.Mapping.Startup;
-using Lordaren.BelterexCollectionMandats;
-using Lordaren.Export.ExportTousTraitements;
 
 namespace Lordaren.Apps.JobRunner.Startup;
 

@@ -2,7 +2,6 @@ using System.Data;
 using GallaTor.Data;
 using GallaTor.Data.PostgreSql;
 using GallaTor.Data.SqlServer;
-using GallaTor.Domain.Repositories;
 using GallaTor.Extensions;
 using Lordaren.Belterex.Repositories;
 using Lordaren.Core.Data;

@@ -10,14 +10,13 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using GallaTor.Data;
-using GallaTor.Data.Postgresql;
+using GallaTor.Data.PostgreSql;
 using GallaTor.Data.SqlServer;
 using GallaTor.Domain.Authorization.StrongIds;
 using GallaTor.Monitoring;
 
 using Lordaren.Core.Data;
 using Lordaren.InfraElevage.Data;
-using Lordaren.InfraElevage.Domain.DataModels;
 using Lordaren.InfraElevage.JobProcessing;
 using Lordaren.InfraElevage.Process;
 using Lordaren.InfraElevage.Process.DataModels;

@@ -1,0 +1,8 @@
+using GallaTor.Data;
+
+namespace Lordaren.Elevage.Data;
+
+/// <summary>
+/// Vérificateur de la base ELEVAGE.
+/// </summary>
+public sealed class ElevageDataChecker : BaseDataChecker;

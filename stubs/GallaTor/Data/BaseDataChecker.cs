@@ -1,0 +1,13 @@
+// Tient lieu du framework GallaTor (non publié) : vérificateur d'une base de données enregistrée.
+namespace GallaTor.Data;
+
+/// <summary>
+/// Vérifie qu'une base de données est utilisable avant un traitement qui la modifie.
+/// </summary>
+public abstract class BaseDataChecker
+{
+	/// <summary>
+	/// Vrai si la base répond par le worker donné.
+	/// </summary>
+	public virtual bool Check(DapperWorker worker) => throw new NotImplementedException();
+}
