@@ -1,6 +1,5 @@
 // Tient lieu du framework GallaTor (non publié) : accès Dapper à une base de données enregistrée.
-using System.Data;
-using Dapper;
+using Npgsql;
 
 namespace GallaTor.Data;
 
@@ -9,6 +8,8 @@ namespace GallaTor.Data;
 /// </summary>
 public abstract class DapperWorker : IDisposable
 {
+	private NpgsqlConnection? _connection;
+
 	/// <summary>
 	/// La base de données de ce worker.
 	/// </summary>
@@ -34,8 +35,30 @@ public abstract class DapperWorker : IDisposable
 	/// </summary>
 	protected DbConnectionString ConnectionString { get; private set; } = null!;
 
-	internal void Initialize(DBId dbId, DbConnectionString connectionString, object? options, bool selectOnly, int commandTimeout)
+	/// <summary>
+	/// Le magasin qui a créé ce worker (source des copies en masse).
+	/// </summary>
+	internal IDbStore Store { get; private set; } = null!;
+
+	/// <summary>
+	/// La connexion, ouverte au premier usage : chaque base est ici servie par PostgreSQL.
+	/// </summary>
+	internal NpgsqlConnection Connection
 	{
+		get
+		{
+			if (_connection is null)
+			{
+				_connection = new NpgsqlConnection(ConnectionString.Value);
+				_connection.Open();
+			}
+			return _connection;
+		}
+	}
+
+	internal void Initialize(IDbStore store, DBId dbId, DbConnectionString connectionString, object? options, bool selectOnly, int commandTimeout)
+	{
+		Store = store;
 		DbId = dbId;
 		ConnectionString = connectionString;
 		Options = options;
@@ -44,5 +67,10 @@ public abstract class DapperWorker : IDisposable
 	}
 
 	/// <inheritdoc />
-	public abstract void Dispose();
+	public virtual void Dispose()
+	{
+		_connection?.Dispose();
+		_connection = null;
+		GC.SuppressFinalize(this);
+	}
 }

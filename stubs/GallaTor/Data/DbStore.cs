@@ -46,7 +46,7 @@ public sealed class DbStore(ILoggerFactory loggerFactory) : IDbStore
 	{
 		var registration = Get(dbId);
 		var worker = (DapperWorker)Activator.CreateInstance(registration.Worker)!;
-		worker.Initialize(dbId, registration.ConnectionString, registration.Options, selectOnly, commandTimeout);
+		worker.Initialize(this, dbId, registration.ConnectionString, registration.Options, selectOnly, commandTimeout);
 		return worker as T ?? throw new InvalidOperationException($"Le worker de la base '{dbId}' ({registration.Worker.Name}) n'est pas un {typeof(T).Name}.");
 	}
 }

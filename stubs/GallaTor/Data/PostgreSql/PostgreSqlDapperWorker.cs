@@ -1,5 +1,6 @@
 // Tient lieu du framework GallaTor (non publié) : worker Dapper d'une base PostgreSQL.
 using System.Data;
+using Dapper;
 
 namespace GallaTor.Data.PostgreSql;
 
@@ -8,12 +9,14 @@ namespace GallaTor.Data.PostgreSql;
 /// </summary>
 public class PostgreSqlDapperWorker : DapperWorker
 {
-	public string DBDateFormat => throw new NotImplementedException();
+	/// <summary>
+	/// Le format des dates littérales dans les requêtes (ISO).
+	/// </summary>
+	public string DBDateFormat => "yyyy-MM-dd HH:mm:ss";
 
-	public Task<IDataReader> ExecuteReaderAsync(string sql, object? param, IDbTransaction? transaction, CancellationToken cancellationToken = default) => throw new NotImplementedException();
-
-	/// <inheritdoc />
-	public override void Dispose()
-	{
-	}
+	/// <summary>
+	/// Exécute la requête et renvoie le lecteur de ses lignes.
+	/// </summary>
+	public Task<IDataReader> ExecuteReaderAsync(string sql, object? param, IDbTransaction? transaction, CancellationToken cancellationToken = default) =>
+		((IDbConnection)Connection).ExecuteReaderAsync(new CommandDefinition(sql, param, transaction, CommandTimeout, cancellationToken: cancellationToken));
 }
