@@ -1,0 +1,2 @@
+-- BELTEREX_IPG : le schéma des tables BELTEREX.
+CREATE SCHEMA belterex;

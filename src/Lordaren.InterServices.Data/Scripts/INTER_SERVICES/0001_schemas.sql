@@ -1,0 +1,3 @@
+-- INTER_SERVICES : les schémas des tables OCTAGRI (octave) et des tiers.
+CREATE SCHEMA octave;
+CREATE SCHEMA dbo;
