@@ -30,5 +30,6 @@ internal static class TestDatabases
 		using var script = Process.Start("bash", [Path.Combine(root.FullName, "stubs/db/start.sh"), "TEST_"]);
 		script.WaitForExit();
 		Assert.Equal(0, script.ExitCode);
+		Npgsql.NpgsqlConnection.ClearAllPools(); // les connexions gardées vers les bases recréées sont coupées
 	}
 }

@@ -77,6 +77,12 @@ public partial class SqlServerDapperWorker : DapperWorker
 		Connection.ExecuteScalarAsync<T>(new CommandDefinition(ToPostgreSql(sql, param, null), param, _transaction, CommandTimeout, cancellationToken: cancellationToken));
 
 	/// <summary>
+	/// Exécute la requête ; renvoie ses lignes.
+	/// </summary>
+	public Task<IEnumerable<T>> QueryAsync<T>(string sql, object? param = null, CancellationToken cancellationToken = default) =>
+		Connection.QueryAsync<T>(new CommandDefinition(ToPostgreSql(sql, param, null), param, _transaction, CommandTimeout, cancellationToken: cancellationToken));
+
+	/// <summary>
 	/// Une table vide qui a les colonnes de la table de la base.
 	/// </summary>
 	public DataTable GetEmptyDataTableFrom(string tableName)
@@ -84,6 +90,7 @@ public partial class SqlServerDapperWorker : DapperWorker
 		using var reader = Connection.ExecuteReader($"SELECT * FROM {tableName} WHERE false;", transaction: _transaction);
 		var table = new DataTable(tableName);
 		table.Load(reader);
+		foreach (DataColumn column in table.Columns) column.ReadOnly = false;
 		return table;
 	}
 
