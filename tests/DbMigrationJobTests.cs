@@ -18,7 +18,7 @@ public class DbMigrationJobTests
 	public async Task Le_job_1_migre_les_bases_neuves_puis_n_a_plus_rien_a_migrer()
 	{
 		TestDatabases.CreateFresh();
-		using var host = TestHost.Build(TestDatabases.Args);
+		using var host = TestHost.Build();
 
 		Assert.Equal(new JobResult(JobResultCode.Success, "Le processus de migration des bases de données s'est terminé avec succès."), await RunJob1Async(host));
 		using (var infra = host.Services.GetRequiredService<IDbStore>().NewSelectOnlyWorker<SqlServerDapperWorker>(LordarenDatabases.InfraElevage))
@@ -33,7 +33,7 @@ public class DbMigrationJobTests
 	[Fact]
 	public async Task Le_job_1_echoue_si_une_base_ne_repond_pas()
 	{
-		using var host = TestHost.Build([.. TestDatabases.Args, "--DatabaseSettings:Elevage=Host=127.0.0.1;Port=1;Username=postgres;Database=ELEVAGE"]);
+		using var host = TestHost.Build("--DatabaseSettings:Elevage=Host=127.0.0.1;Port=1;Username=postgres;Database=ELEVAGE");
 
 		Assert.Equal(new JobResult(JobResultCode.Error, "Le processus de migration des bases de données n'a pas pu aboutir."), await RunJob1Async(host));
 	}
