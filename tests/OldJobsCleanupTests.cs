@@ -1,0 +1,65 @@
+using GallaTor.Data;
+using GallaTor.Data.SqlServer;
+using GallaTor.Monitoring;
+using Lordaren.Core.Data;
+using Lordaren.InfraElevage.JobProcessing;
+using Lordaren.InfraElevage.Process;
+using Lordaren.InfraElevage.Process.DataModels;
+using Lordaren.InfraElevage.Process.StrongIds;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace Lordaren.Apps.JobRunner.Tests;
+
+public class OldJobsCleanupTests
+{
+	[Fact]
+	public async Task Le_job_2_supprime_les_jobs_anciens_leurs_logs_et_les_logs_orphelins()
+	{
+		TestDatabases.CreateFresh();
+		string logs = Directory.CreateTempSubdirectory("jobrunner-logs-").FullName;
+		using var host = TestHost.Build($"--JobRunnerSettings:LogsDirectory={logs}");
+		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 1, null)).Code);
+		Guid[] ids = [Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid()];
+		using (var infra = host.Services.GetRequiredService<IDbStore>().NewWorker<SqlServerDapperWorker>(LordarenDatabases.InfraElevage))
+		{
+			await infra.ExecuteAsync("""
+				INSERT INTO process.JOBS (Id, JobTypeId, UserCreation, DtCreation, LogLevel, StartTime, EndTime)
+				SELECT i, 2, i, now() - interval '41 days', 2, now() - interval '41 days', now() - f * interval '1 day'
+				FROM unnest(@Ids, @Fins) AS t(i, f);
+				""", new { Ids = ids, Fins = new int?[] { 40, 40, 1, null } });
+		}
+		string orphelin = $"Job_{Guid.NewGuid()}.log";
+		foreach (string name in ids.Select(i => $"Job_{i}.log").Append(orphelin).Append("Job_notaguid.log"))
+			await File.WriteAllTextAsync(Path.Combine(logs, name), "log");
+
+		Assert.Equal(new JobResult(JobResultCode.Ok, "Le processus de nettoyage des anciens jobs s'est terminé avec succès."), await RunJobAsync(host, 2, "30"));
+
+		var repo = host.Services.CreateScope().ServiceProvider.GetRequiredService<Lordaren.InfraElevage.Process.Repositories.IJobsRepository>();
+		bool[] restants = await Task.WhenAll(ids.Select(async i => await repo.GetByIdAsync(new JobId(i)) is not null));
+		Assert.Equal([false, false, true, true], restants);
+		Assert.Equal([$"Job_{ids[2]}.log", $"Job_{ids[3]}.log", "Job_notaguid.log"], Directory.GetFiles(logs).Select(Path.GetFileName).Order().ToArray()!,
+			StringComparer.Ordinal);
+	}
+
+	[Fact]
+	public async Task Le_job_2_refuse_une_option_qui_n_est_pas_un_nombre_de_jours_positif()
+	{
+		using var host = TestHost.Build();
+
+		Assert.Equal(new JobResult(JobResultCode.JobIsFailed, "Le processus de nettoyage des anciens jobs n'a pas pu se faire car la valeur de l'option "
+			+ "du job 'abc' n'a pas pu être convertie en un nombre de jours."), await RunJobAsync(host, 2, "abc"));
+		foreach (string option in new[] { "0", "-3" })
+		{
+			Assert.Equal(new JobResult(JobResultCode.JobIsFailed, "Le processus de nettoyage des anciens jobs n'a pas pu se faire car le nombre de jours "
+				+ $"({option}) n'est pas un entier supérieur strict à 0."), await RunJobAsync(host, 2, option));
+		}
+	}
+
+	private static async Task<JobResult> RunJobAsync(IHost host, int jobTypeId, string? options)
+	{
+		using var scope = host.Services.CreateScope();
+		var job = new Job { Id = new JobId(Guid.NewGuid()), JobTypeId = new JobTypeId(jobTypeId), Options = options };
+		return await host.Services.GetRequiredService<IJobDefinitionsStore>().InstanciateJobDefinition(jobTypeId).RunJobAsync(job, scope, new TickProgress(), CancellationToken.None);
+	}
+}
