@@ -34,7 +34,7 @@ public class OctagriReloadTests
 	public async Task Le_job_102_recharge_tout_puis_le_101_les_lignes_modifiees_et_les_tables_sans_suivi()
 	{
 		TestDatabases.CreateFresh();
-		using var host = TestHost.Build(TestDatabases.Args);
+		using var host = TestHost.Build();
 		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 1)).Code);
 		var dbStore = host.Services.GetRequiredService<IDbStore>();
 		using var elevage = dbStore.NewWorker<SqlServerDapperWorker>(LordarenDatabases.Elevage);
@@ -55,7 +55,7 @@ public class OctagriReloadTests
 			+ " | ENT1:11 ENT1:12 ENT2:11 LG1:31 LOC1:21 | 067001001 GAEC DU RIED 1, 067001002 EARL DU PRE 0 | 067001002:A 067001003:A",
 			await elevage.ExecuteScalarAsync<string>(EtatElevage));
 
-		using var sansOctagri = TestHost.Build([.. TestDatabases.Args, "--DatabaseSettings:Octagri=Host=127.0.0.1;Port=1;Username=postgres;Database=OCTAGRI"]);
+		using var sansOctagri = TestHost.Build("--DatabaseSettings:Octagri=Host=127.0.0.1;Port=1;Username=postgres;Database=OCTAGRI");
 		Assert.Equal(new JobResult(JobResultCode.Error, "Une erreur s'est produite lors du processus de rechargement OCTAGRI [Differential]."),
 			await RunJobAsync(sansOctagri, 101));
 	}
@@ -64,7 +64,7 @@ public class OctagriReloadTests
 	public async Task Un_cheptel_sans_entreprise_active_est_en_anomalie_sauf_si_elle_est_ignoree()
 	{
 		TestDatabases.CreateFresh();
-		using var host = TestHost.Build(TestDatabases.Args);
+		using var host = TestHost.Build();
 		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 1)).Code);
 		using (var elevage = host.Services.GetRequiredService<IDbStore>().NewWorker<SqlServerDapperWorker>(LordarenDatabases.Elevage))
 			await elevage.ExecuteAsync("INSERT INTO ipg.ANO_CHEPT_OCTAGRI VALUES ('067001003', 'SANS_ENT_ACTIVE', 'Ignorée', 'X', '01/03/2024');");
