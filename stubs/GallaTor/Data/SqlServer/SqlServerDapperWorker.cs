@@ -211,6 +211,7 @@ public partial class SqlServerDapperWorker : DapperWorker
 	{
 		null or DBNull => @"\N",
 		DateTime d => d.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture),
+		DateOnly d => d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
 		_ => Convert.ToString(v, CultureInfo.InvariantCulture)!.Replace(@"\", @"\\").Replace("\t", @"\t").Replace("\n", @"\n").Replace("\r", @"\r"),
 	})) + "\n";
 
