@@ -101,7 +101,7 @@ public sealed class InfocentreLoader : BaseMessageLogging, IDisposable
 				var chronoTbl = Stopwatch.StartNew();
 				foreach (var instr in await _instrRepo.GetAllByTableAsync(tbl.Id, cancellationToken))
 				{
-					Logger?.LogDebug("{Table} => Exécution de l'instruction {Ordre}.", tbl.Nom, instr.Ordre);
+					Logger?.LogInformation("{Table} => Exécution de l'instruction {Ordre}.", tbl.Nom, instr.Ordre);
 					var chronoInstr = Stopwatch.StartNew();
 					instr.NombreEnregistrements = await _dbEde.ExecuteAsync(instr.InstructionSql, cancellationToken: cancellationToken);
 					instr.TempsExecution = (int)chronoInstr.ElapsedMilliseconds;
