@@ -22,7 +22,12 @@ public class ProgrammeTests
 		var login = await client.PostAsJsonAsync("auth/login", new { application = "test", login = "SYS_JOBRUNNER", password = "jobrunner" });
 		string token = (await login.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("token").GetString()!;
 		client.DefaultRequestHeaders.Authorization = new("Bearer", token);
-		var created = await client.PostAsJsonAsync("process/jobs", new { jobTypeId = 2, logLevel = 2, options = "abc" });
+		HttpResponseMessage created = new(System.Net.HttpStatusCode.NotFound);
+		for (int i = 0; i < 100 && !created.IsSuccessStatusCode; i++) // le type 2 existe une fois que le JobRunner a publié ses types
+		{
+			await Task.Delay(100);
+			created = await client.PostAsJsonAsync("process/jobs", new { jobTypeId = 2, logLevel = 2, options = "abc" });
+		}
 		string id = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString()!;
 
 		JsonElement job = default;
