@@ -1,11 +1,7 @@
 using GallaTor.Data;
 using GallaTor.Data.SqlServer;
-using GallaTor.Monitoring;
 using Lordaren.Core.Data;
-using Lordaren.InfraElevage.JobProcessing;
 using Lordaren.InfraElevage.Process;
-using Lordaren.InfraElevage.Process.DataModels;
-using Lordaren.InfraElevage.Process.StrongIds;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -36,7 +32,7 @@ public class MajIcBelterexTests
 	{
 		using var host = await PrepareAsync();
 
-		Assert.Equal(new JobResult(JobResultCode.Success, "Le processus de rechargement IC BELTEREX [PROG] s'est terminé avec succès."), await RunJobAsync(host, 111, "PROG"));
+		Assert.Equal(new JobResult(JobResultCode.Success, "Le processus de rechargement IC BELTEREX [PROG] s'est terminé avec succès."), await host.RunJobAsync(111, "PROG"));
 		Assert.Equal(("ADR1a ADR2b ENT1c", "2:2 24:1 | 1:2 2:1 | 1.1:-1 1.2:2 2.1:1"), await EtatAsync(host));
 	}
 
@@ -45,10 +41,10 @@ public class MajIcBelterexTests
 	{
 		using var host = await PrepareAsync();
 
-		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 112, "24")).Code);
+		Assert.Equal(JobResultCode.Success, (await host.RunJobAsync(112, "24")).Code);
 		Assert.Equal(("ENT1c", "24:1 | 2:1 | 2.1:1"), await EtatAsync(host));
 
-		var erreur = await RunJobAsync(host, 112, "44;x");
+		var erreur = await host.RunJobAsync(112, "44;x");
 		Assert.Equal(JobResultCode.Error, erreur.Code);
 		Assert.Contains("L'option <x> ne peut pas être traitée car elle ne correspond pas à un nombre entier.", erreur.Message);
 	}
@@ -58,7 +54,7 @@ public class MajIcBelterexTests
 	{
 		using var host = await PrepareAsync("INSERT INTO belterex.ADR VALUES (9, 'z');", "UPDATE progs.MAJIC_INSTRUCTIONSQL SET InstructionSql='INSERT INTO belterex.ADR VALUES (' WHERE Ordre=2;");
 
-		Assert.Equal(new JobResult(JobResultCode.Error, "Une erreur s'est produite lors du processus de rechargement IC BELTEREX [PROG]."), await RunJobAsync(host, 111, "PROG"));
+		Assert.Equal(new JobResult(JobResultCode.Error, "Une erreur s'est produite lors du processus de rechargement IC BELTEREX [PROG]."), await host.RunJobAsync(111, "PROG"));
 		Assert.Equal(("ADR9z ENT1c", "24:1 | 2:1 | 2.1:1"), await EtatAsync(host));
 	}
 
@@ -66,7 +62,7 @@ public class MajIcBelterexTests
 	{
 		TestDatabases.CreateFresh();
 		var host = TestHost.Build();
-		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 1, null)).Code);
+		Assert.Equal(JobResultCode.Success, (await host.RunJobAsync(1)).Code);
 		var dbStore = host.Services.GetRequiredService<IDbStore>();
 		using var dbInfra = dbStore.NewWorker<SqlServerDapperWorker>(LordarenDatabases.InfraElevage);
 		await dbInfra.ExecuteAsync(Programme + infra);
@@ -84,12 +80,5 @@ public class MajIcBelterexTests
 		using var dbEde = dbStore.NewSelectOnlyWorker<SqlServerDapperWorker>(LordarenDatabases.EdeNew);
 		using var dbInfra = dbStore.NewSelectOnlyWorker<SqlServerDapperWorker>(LordarenDatabases.InfraElevage);
 		return (await dbEde.ExecuteScalarAsync<string>(Etat), await dbInfra.ExecuteScalarAsync<string>(Chiffres));
-	}
-
-	private static async Task<JobResult> RunJobAsync(IHost host, int jobTypeId, string? options)
-	{
-		using var scope = host.Services.CreateScope();
-		var job = new Job { Id = new JobId(Guid.NewGuid()), JobTypeId = new JobTypeId(jobTypeId), Options = options };
-		return await host.Services.GetRequiredService<IJobDefinitionsStore>().InstanciateJobDefinition(jobTypeId).RunJobAsync(job, scope, new TickProgress(), CancellationToken.None);
 	}
 }

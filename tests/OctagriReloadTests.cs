@@ -1,17 +1,12 @@
 using GallaTor.Data;
 using GallaTor.Data.PostgreSql;
 using GallaTor.Data.SqlServer;
-using GallaTor.Monitoring;
 using Lordaren.Core.Data;
 using Lordaren.Core.StrongIds;
 using Lordaren.Elevage.Ipg.Repositories;
 using Lordaren.Elevage.Octagri;
-using Lordaren.InfraElevage.JobProcessing;
 using Lordaren.InfraElevage.Process;
-using Lordaren.InfraElevage.Process.DataModels;
-using Lordaren.InfraElevage.Process.StrongIds;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
 
 namespace Lordaren.Apps.JobRunner.Tests;
 
@@ -35,11 +30,11 @@ public class OctagriReloadTests
 	{
 		TestDatabases.CreateFresh();
 		using var host = TestHost.Build();
-		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 1)).Code);
+		Assert.Equal(JobResultCode.Success, (await host.RunJobAsync(1)).Code);
 		var dbStore = host.Services.GetRequiredService<IDbStore>();
 		using var elevage = dbStore.NewWorker<SqlServerDapperWorker>(LordarenDatabases.Elevage);
 
-		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 102)).Code);
+		Assert.Equal(JobResultCode.Success, (await host.RunJobAsync(102)).Code);
 		Assert.Equal("ACTOR:2:1 BAF:2:1 ENTERPRISE:2:2 LIENCODEANALYTIQUE:2:1 LIEUGEOGRAPHIQUE:2:1 LOCATION:2:1 OPPORTUNITY:2:1 PRODUCT:2:1 TARIF_PRODUIT:2:1"
 			+ " | ACT1 MULLER Jean, BAF1 0.00, ENT1 067001001 GAEC DU RIED 1, ENT2 067001002 EARL DES PRES 0, LA1, LG1 1, LOC1 1, OPP1, PRD1, TP1"
 			+ " | ENT1:11 ENT1:12 ENT2:11 LG1:31 LOC1:21 | 067001001 GAEC DU RIED 1, 067001002 EARL DES PRES 0 | 067001002:A 067001003:A",
@@ -49,7 +44,7 @@ public class OctagriReloadTests
 			(await octagri.ExecuteReaderAsync("UPDATE enterprise SET entcorpname='EARL DU PRE', entupd='2024-04-01 10:00' WHERE entid='ENT2';", null, null)).Dispose();
 		await elevage.ExecuteAsync("DELETE FROM octagri.SUIVI_MAJ WHERE NomTable='PRODUCT';");
 
-		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 101)).Code);
+		Assert.Equal(JobResultCode.Success, (await host.RunJobAsync(101)).Code);
 		Assert.Equal("ACTOR:1:0 BAF:1:0 ENTERPRISE:1:1 LIENCODEANALYTIQUE:1:0 LIEUGEOGRAPHIQUE:1:0 LOCATION:1:0 OPPORTUNITY:1:0 PRODUCT:2:1 TARIF_PRODUIT:1:0"
 			+ " | ACT1 MULLER Jean, BAF1 0.00, ENT1 067001001 GAEC DU RIED 1, ENT2 067001002 EARL DU PRE 0, LA1, LG1 1, LOC1 1, OPP1, PRD1, TP1"
 			+ " | ENT1:11 ENT1:12 ENT2:11 LG1:31 LOC1:21 | 067001001 GAEC DU RIED 1, 067001002 EARL DU PRE 0 | 067001002:A 067001003:A",
@@ -57,7 +52,7 @@ public class OctagriReloadTests
 
 		using var sansOctagri = TestHost.Build("--DatabaseSettings:Octagri=Host=127.0.0.1;Port=1;Username=postgres;Database=OCTAGRI");
 		Assert.Equal(new JobResult(JobResultCode.Error, "Une erreur s'est produite lors du processus de rechargement OCTAGRI [Differential]."),
-			await RunJobAsync(sansOctagri, 101));
+			await sansOctagri.RunJobAsync(101));
 	}
 
 	[Fact]
@@ -65,7 +60,7 @@ public class OctagriReloadTests
 	{
 		TestDatabases.CreateFresh();
 		using var host = TestHost.Build();
-		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 1)).Code);
+		Assert.Equal(JobResultCode.Success, (await host.RunJobAsync(1)).Code);
 		using (var elevage = host.Services.GetRequiredService<IDbStore>().NewWorker<SqlServerDapperWorker>(LordarenDatabases.Elevage))
 			await elevage.ExecuteAsync("INSERT INTO ipg.ANO_CHEPT_OCTAGRI VALUES ('067001003', 'SANS_ENT_ACTIVE', 'Ignorée', 'X', '01/03/2024');");
 		using var scope = host.Services.CreateScope();
@@ -78,12 +73,5 @@ public class OctagriReloadTests
 		Assert.True((await checker.CheckTiersAsync((TiersId)"067001003", ignorees)).Passed);
 		Assert.Equal(new TiersOctagriCheckResult((TiersId)"067001002", false, "SANS_ENT_ACTIVE",
 			"Aucune entreprise active d'OCTAGRI n'a le numéro de détenteur du cheptel 067001002."), await checker.CheckTiersAsync((TiersId)"067001002", ignorees));
-	}
-
-	private static async Task<JobResult> RunJobAsync(IHost host, int jobTypeId)
-	{
-		using var scope = host.Services.CreateScope();
-		var job = new Job { Id = new JobId(Guid.NewGuid()), JobTypeId = new JobTypeId(jobTypeId) };
-		return await host.Services.GetRequiredService<IJobDefinitionsStore>().InstanciateJobDefinition(jobTypeId).RunJobAsync(job, scope, new TickProgress(), CancellationToken.None);
 	}
 }

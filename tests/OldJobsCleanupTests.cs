@@ -1,13 +1,9 @@
 using GallaTor.Data;
 using GallaTor.Data.SqlServer;
-using GallaTor.Monitoring;
 using Lordaren.Core.Data;
-using Lordaren.InfraElevage.JobProcessing;
 using Lordaren.InfraElevage.Process;
-using Lordaren.InfraElevage.Process.DataModels;
 using Lordaren.InfraElevage.Process.StrongIds;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
 
 namespace Lordaren.Apps.JobRunner.Tests;
 
@@ -19,7 +15,7 @@ public class OldJobsCleanupTests
 		TestDatabases.CreateFresh();
 		string logs = Directory.CreateTempSubdirectory("jobrunner-logs-").FullName;
 		using var host = TestHost.Build($"--JobRunnerSettings:LogsDirectory={logs}");
-		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 1, null)).Code);
+		Assert.Equal(JobResultCode.Success, (await host.RunJobAsync(1)).Code);
 		Guid[] ids = [Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid()];
 		using (var infra = host.Services.GetRequiredService<IDbStore>().NewWorker<SqlServerDapperWorker>(LordarenDatabases.InfraElevage))
 		{
@@ -33,7 +29,7 @@ public class OldJobsCleanupTests
 		foreach (string name in ids.Select(i => $"Job_{i}.log").Append(orphelin).Append("Job_notaguid.log"))
 			await File.WriteAllTextAsync(Path.Combine(logs, name), "log");
 
-		Assert.Equal(new JobResult(JobResultCode.Ok, "Le processus de nettoyage des anciens jobs s'est terminé avec succès."), await RunJobAsync(host, 2, "30"));
+		Assert.Equal(new JobResult(JobResultCode.Ok, "Le processus de nettoyage des anciens jobs s'est terminé avec succès."), await host.RunJobAsync(2, "30"));
 
 		var repo = host.Services.CreateScope().ServiceProvider.GetRequiredService<Lordaren.InfraElevage.Process.Repositories.IJobsRepository>();
 		bool[] restants = await Task.WhenAll(ids.Select(async i => await repo.GetByIdAsync(new JobId(i)) is not null));
@@ -48,18 +44,11 @@ public class OldJobsCleanupTests
 		using var host = TestHost.Build();
 
 		Assert.Equal(new JobResult(JobResultCode.JobIsFailed, "Le processus de nettoyage des anciens jobs n'a pas pu se faire car la valeur de l'option "
-			+ "du job 'abc' n'a pas pu être convertie en un nombre de jours."), await RunJobAsync(host, 2, "abc"));
+			+ "du job 'abc' n'a pas pu être convertie en un nombre de jours."), await host.RunJobAsync(2, "abc"));
 		foreach (string option in new[] { "0", "-3" })
 		{
 			Assert.Equal(new JobResult(JobResultCode.JobIsFailed, "Le processus de nettoyage des anciens jobs n'a pas pu se faire car le nombre de jours "
-				+ $"({option}) n'est pas un entier supérieur strict à 0."), await RunJobAsync(host, 2, option));
+				+ $"({option}) n'est pas un entier supérieur strict à 0."), await host.RunJobAsync(2, option));
 		}
-	}
-
-	private static async Task<JobResult> RunJobAsync(IHost host, int jobTypeId, string? options)
-	{
-		using var scope = host.Services.CreateScope();
-		var job = new Job { Id = new JobId(Guid.NewGuid()), JobTypeId = new JobTypeId(jobTypeId), Options = options };
-		return await host.Services.GetRequiredService<IJobDefinitionsStore>().InstanciateJobDefinition(jobTypeId).RunJobAsync(job, scope, new TickProgress(), CancellationToken.None);
 	}
 }

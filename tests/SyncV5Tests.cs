@@ -1,11 +1,7 @@
 using GallaTor.Data;
 using GallaTor.Data.SqlServer;
-using GallaTor.Monitoring;
 using Lordaren.Core.Data;
-using Lordaren.InfraElevage.JobProcessing;
 using Lordaren.InfraElevage.Process;
-using Lordaren.InfraElevage.Process.DataModels;
-using Lordaren.InfraElevage.Process.StrongIds;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -27,7 +23,7 @@ public class SyncV5Tests
 				INSERT INTO belterex.ADR VALUES (9, 'z');"));
 
 		Assert.Equal(new JobResult(JobResultCode.JobIsFailed, "Le processus de synchronisation des tables BELTEREX vers la V5 a rencontré un certain nombre d'erreurs."),
-			await RunJobAsync(host, 502));
+			await host.RunJobAsync(502));
 		Assert.Equal("1a 2b | 0 | 2:2024-03-02:2 88:2024-03-01:0 | 1:2:4 | 1.1:2:3", await EtatAsync(host, LordarenDatabases.EdeOld,
 			@"SELECT concat_ws(' | ', (SELECT string_agg(Id || Valeur, ' ' ORDER BY Id) FROM belterex.ADR), (SELECT count(*) FROM belterex.ABO_INTERNET),
 				(SELECT string_agg(IdElement || ':' || DtMaj::date || ':' || NbEnr, ' ' ORDER BY IdElement) FROM progs.MAJIC_ELEMENTS),
@@ -44,7 +40,7 @@ public class SyncV5Tests
 			(LordarenDatabases.InterServicesOld, "INSERT INTO octave.ACTOR VALUES (9, 'z');"));
 
 		Assert.Equal(new JobResult(JobResultCode.Success, "Le processus de synchronisation des tables OCTAGRI vers la V5 s'est terminé avec succès."),
-			await RunJobAsync(host, 501));
+			await host.RunJobAsync(501));
 		Assert.Equal("1a | 1:- 2:CAI-P2 3:x | 1t", await EtatAsync(host, LordarenDatabases.InterServicesOld,
 			@"SELECT concat_ws(' | ', (SELECT string_agg(Id || Valeur, ' ') FROM octave.ACTOR),
 				(SELECT string_agg(Id || ':' || coalesce(IdentifiantTechnique, '-'), ' ' ORDER BY Id) FROM octave.TARIF_PRODUIT),
@@ -55,7 +51,7 @@ public class SyncV5Tests
 	{
 		TestDatabases.CreateFresh();
 		var host = TestHost.Build();
-		Assert.Equal(JobResultCode.Success, (await RunJobAsync(host, 1)).Code);
+		Assert.Equal(JobResultCode.Success, (await host.RunJobAsync(1)).Code);
 		foreach (var (db, sql) in donnees)
 		{
 			using var worker = host.Services.GetRequiredService<IDbStore>().NewWorker<SqlServerDapperWorker>(db);
@@ -68,12 +64,5 @@ public class SyncV5Tests
 	{
 		using var worker = host.Services.GetRequiredService<IDbStore>().NewSelectOnlyWorker<SqlServerDapperWorker>(db);
 		return await worker.ExecuteScalarAsync<string>(sql);
-	}
-
-	private static async Task<JobResult> RunJobAsync(IHost host, int jobTypeId)
-	{
-		using var scope = host.Services.CreateScope();
-		var job = new Job { Id = new JobId(Guid.NewGuid()), JobTypeId = new JobTypeId(jobTypeId) };
-		return await host.Services.GetRequiredService<IJobDefinitionsStore>().InstanciateJobDefinition(jobTypeId).RunJobAsync(job, scope, new TickProgress(), CancellationToken.None);
 	}
 }
