@@ -34,8 +34,8 @@ public class OldJobsCleanupTests
 		var repo = host.Services.CreateScope().ServiceProvider.GetRequiredService<Lordaren.InfraElevage.Process.Repositories.IJobsRepository>();
 		bool[] restants = await Task.WhenAll(ids.Select(async i => await repo.GetByIdAsync(new JobId(i)) is not null));
 		Assert.Equal([false, false, true, true], restants);
-		Assert.Equal([$"Job_{ids[2]}.log", $"Job_{ids[3]}.log", "Job_notaguid.log"], Directory.GetFiles(logs).Select(Path.GetFileName).Order().ToArray()!,
-			StringComparer.Ordinal);
+		Assert.Equal(new[] { $"Job_{ids[2]}.log", $"Job_{ids[3]}.log", "Job_notaguid.log" }.Order(StringComparer.Ordinal),
+			Directory.GetFiles(logs).Select(Path.GetFileName).Order(StringComparer.Ordinal));
 	}
 
 	[Fact]
