@@ -16,16 +16,6 @@ public abstract class DapperWorker : IDisposable
 	public DBId DbId { get; private set; }
 
 	/// <summary>
-	/// Les options données à l'enregistrement de la base, <see langword="null"/> si aucune.
-	/// </summary>
-	public object? Options { get; private set; }
-
-	/// <summary>
-	/// Vrai si le worker ne doit faire que des lectures.
-	/// </summary>
-	public bool IsSelectOnly { get; private set; }
-
-	/// <summary>
 	/// Délai d'exécution des commandes, en secondes (0 : sans limite).
 	/// </summary>
 	public int CommandTimeout { get; private set; }
@@ -56,13 +46,11 @@ public abstract class DapperWorker : IDisposable
 		}
 	}
 
-	internal void Initialize(IDbStore store, DBId dbId, DbConnectionString connectionString, object? options, bool selectOnly, int commandTimeout)
+	internal void Initialize(IDbStore store, DBId dbId, DbConnectionString connectionString, int commandTimeout)
 	{
 		Store = store;
 		DbId = dbId;
 		ConnectionString = connectionString;
-		Options = options;
-		IsSelectOnly = selectOnly;
 		CommandTimeout = commandTimeout;
 	}
 

@@ -9,6 +9,7 @@ public interface IDbStore
 	/// <summary>
 	/// Enregistre une base avec son worker et son vérificateur.
 	/// </summary>
+	/// <param name="options">Les options des workers de la base ; aucun worker de ce stand-in ne s'en sert.</param>
 	void RegisterDB<TWorker, TChecker>(DBId dbId, DbConnectionString connectionString, object? options = null)
 		where TWorker : DapperWorker, new()
 		where TChecker : BaseDataChecker, new();
