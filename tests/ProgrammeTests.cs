@@ -12,7 +12,8 @@ public class ProgrammeTests
 	{
 		const string Url = "http://127.0.0.1:5181";
 		string logs = Directory.CreateTempSubdirectory("jobrunner-logs-").FullName;
-		await using var backend = BackendServer.Build(["--urls", Url]);
+		TestDatabases.CreateFresh();
+		await using var backend = BackendServer.Build(["--urls", Url, "--ConnectionStrings:InfraElevage=Host=127.0.0.1;Port=5432;Username=postgres;Database=TEST_INFRA_ELEVAGE"]);
 		await backend.StartAsync();
 		using var runner = TestHost.Build($"--HttpClients:0:BaseUri={Url}", $"--JobRunnerSettings:LogsDirectory={logs}",
 			"--JobRunnerSettings:NbSecondsBeforeNewJobSearch=1");

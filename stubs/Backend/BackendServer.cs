@@ -1,7 +1,10 @@
 // Stand-in de l'API back-end de Lordaren : les routes que construit LordarenApiCallBuilder, avec les types de jobs
-// et les jobs en mémoire. La connexion est vérifiée contre l'utilisateur système configuré (section SystemUser de backend.json) et
+// en mémoire et les jobs dans la table process.JOBS de la base INFRA_ELEVAGE (ConnectionStrings:InfraElevage de backend.json).
+// La connexion est vérifiée contre l'utilisateur système configuré (section SystemUser de backend.json) et
 // renvoie un jeton bearer exigé par les autres routes ; les erreurs sont des problem+json.
 using System.Collections.Concurrent;
+using Dapper;
+using Npgsql;
 
 namespace Lordaren.Backend.StandIn;
 
@@ -19,8 +22,7 @@ public static class BackendServer
 		var userId = Guid.NewGuid();
 		var tokens = new ConcurrentDictionary<string, Guid>();
 		var jobTypes = new ConcurrentDictionary<int, StoredJobType>();
-		var jobs = new ConcurrentDictionary<Guid, StoredJob>();
-		var gate = new object();
+		var db = NpgsqlDataSource.Create(app.Configuration.GetConnectionString("InfraElevage")!);
 
 		app.UseExceptionHandler();
 		app.UseStatusCodePages();
@@ -48,7 +50,7 @@ public static class BackendServer
 		api.MapPut("/process/job-types/{id:int}", (int id, JobTypeBody body) =>
 			Results.Ok(jobTypes[id] = new StoredJobType(id, body.Priority, body.Name, body.Description)));
 
-		api.MapPost("/process/jobs", (JobBody body, HttpContext context) =>
+		api.MapPost("/process/jobs", async (JobBody body, HttpContext context) =>
 		{
 			if (!jobTypes.ContainsKey(body.JobTypeId))
 				return Results.Problem(title: "Type de job inconnu.", detail: $"Le type de job {body.JobTypeId} n'existe pas.", statusCode: 400, instance: context.Request.Path);
@@ -57,45 +59,56 @@ public static class BackendServer
 				Id = Guid.NewGuid(),
 				JobTypeId = body.JobTypeId,
 				UserCreation = tokens[context.Request.Headers.Authorization.ToString()[7..]],
-				DtCreation = DateTimeOffset.Now,
 				LogLevel = body.LogLevel,
 				Options = body.Options,
 				MailIfSuccess = body.MailIfSuccess,
 				MailIfFailure = body.MailIfFailure,
 			};
-			jobs[job.Id] = job;
-			return Results.Ok(job);
+			await using var connection = db.CreateConnection();
+			return Results.Ok(await connection.QuerySingleAsync<StoredJob>("""
+				INSERT INTO process.JOBS (Id, JobTypeId, UserCreation, DtCreation, LogLevel, Options, MailIfSuccess, MailIfFailure)
+				VALUES (@Id, @JobTypeId, @UserCreation, now(), @LogLevel, @Options, @MailIfSuccess, @MailIfFailure) RETURNING *;
+				""", job));
 		});
 
-		api.MapGet("/process/jobs", (string status, DateTime from) => jobs.Values
-			.Where(j => j.DtCreation >= from && status switch
-			{
-				"NotStarted" => j.StartTime is null,
-				"Started" => j.StartTime is not null && j.EndTime is null,
-				_ => j.EndTime is not null,
-			})
-			.OrderBy(j => jobTypes[j.JobTypeId].Priority).ThenBy(j => j.DtCreation));
-
-		api.MapGet("/process/jobs/stale", (Guid runnerId) =>
-			jobs.Values.Where(j => j.StartTime is not null && j.EndTime is null && j.RunnerId != runnerId).OrderBy(j => j.DtCreation));
-
-		api.MapPost("/process/jobs/{id:guid}/start", (Guid id, Guid runnerId, HttpContext context) =>
+		api.MapGet("/process/jobs", async (string status, DateTime from) =>
 		{
-			lock (gate)
+			string filter = status switch
 			{
-				if (!jobs.TryGetValue(id, out var job))
-					return NotFound(id, context);
-				if (job.StartTime is not null)
-					return Results.Problem(title: "Job déjà démarré.", detail: $"Le job {id} a été démarré le {job.StartTime}.", statusCode: 409, instance: context.Request.Path);
-				job.RunnerId = runnerId;
-				job.StartTime = DateTimeOffset.Now;
+				"NotStarted" => "StartTime IS NULL",
+				"Started" => "StartTime IS NOT NULL AND EndTime IS NULL",
+				_ => "EndTime IS NOT NULL",
+			};
+			await using var connection = db.CreateConnection();
+			return (await connection.QueryAsync<StoredJob>($"SELECT * FROM process.JOBS WHERE DtCreation >= @from AND {filter};", new { from }))
+				.OrderBy(j => jobTypes[j.JobTypeId].Priority).ThenBy(j => j.DtCreation);
+		});
+
+		api.MapGet("/process/jobs/stale", async (Guid runnerId) =>
+		{
+			await using var connection = db.CreateConnection();
+			return await connection.QueryAsync<StoredJob>(
+				"SELECT * FROM process.JOBS WHERE StartTime IS NOT NULL AND EndTime IS NULL AND RunnerId <> @runnerId ORDER BY DtCreation;", new { runnerId });
+		});
+
+		api.MapPost("/process/jobs/{id:guid}/start", async (Guid id, Guid runnerId, HttpContext context) =>
+		{
+			await using var connection = db.CreateConnection();
+			var job = await connection.QuerySingleOrDefaultAsync<StoredJob>(
+				"UPDATE process.JOBS SET RunnerId = @runnerId, StartTime = now() WHERE Id = @id AND StartTime IS NULL RETURNING *;", new { id, runnerId });
+			if (job is not null)
 				return Results.Ok(job);
-			}
+			job = await connection.QuerySingleOrDefaultAsync<StoredJob>("SELECT * FROM process.JOBS WHERE Id = @id;", new { id });
+			if (job is null)
+				return NotFound(id, context);
+			return Results.Problem(title: "Job déjà démarré.", detail: $"Le job {id} a été démarré le {job.StartTime}.", statusCode: 409, instance: context.Request.Path);
 		});
 
-		api.MapGet("/process/jobs/{id:guid}/view", (Guid id, HttpContext context) =>
+		api.MapGet("/process/jobs/{id:guid}/view", async (Guid id, HttpContext context) =>
 		{
-			if (!jobs.TryGetValue(id, out var job))
+			await using var connection = db.CreateConnection();
+			var job = await connection.QuerySingleOrDefaultAsync<StoredJob>("SELECT * FROM process.JOBS WHERE Id = @id;", new { id });
+			if (job is null)
 				return NotFound(id, context);
 			var type = jobTypes[job.JobTypeId];
 			return Results.Ok(new
@@ -113,13 +126,14 @@ public static class BackendServer
 			});
 		});
 
-		api.MapPost("/process/jobs/{id:guid}/finish", (Guid id, FinishBody body, HttpContext context) =>
+		api.MapPost("/process/jobs/{id:guid}/finish", async (Guid id, FinishBody body, HttpContext context) =>
 		{
-			if (!jobs.TryGetValue(id, out var job))
+			await using var connection = db.CreateConnection();
+			var job = await connection.QuerySingleOrDefaultAsync<StoredJob>(
+				"UPDATE process.JOBS SET EndTime = now(), ResultCode = @JobResultCode, ResultMessage = @ResultMessage WHERE Id = @id RETURNING *;",
+				new { id, body.JobResultCode, body.ResultMessage });
+			if (job is null)
 				return NotFound(id, context);
-			job.EndTime = DateTimeOffset.Now;
-			job.ResultCode = body.JobResultCode;
-			job.ResultMessage = body.ResultMessage;
 			return Results.Ok(job);
 		});
 

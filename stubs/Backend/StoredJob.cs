@@ -1,4 +1,4 @@
-// Stand-in de l'API back-end de Lordaren : un job en mémoire, sérialisé tel que l'API le renvoie.
+// Stand-in de l'API back-end de Lordaren : une ligne de process.JOBS, sérialisée telle que l'API la renvoie.
 namespace Lordaren.Backend.StandIn;
 
 public sealed class StoredJob
@@ -6,14 +6,14 @@ public sealed class StoredJob
 	public Guid Id { get; init; }
 	public int JobTypeId { get; init; }
 	public Guid UserCreation { get; init; }
-	public DateTimeOffset DtCreation { get; init; }
+	public DateTime DtCreation { get; init; }
 	public int LogLevel { get; init; }
 	public string? Options { get; init; }
 	public string? MailIfSuccess { get; init; }
 	public string? MailIfFailure { get; init; }
 	public Guid? RunnerId { get; set; }
-	public DateTimeOffset? StartTime { get; set; }
-	public DateTimeOffset? EndTime { get; set; }
+	public DateTime? StartTime { get; set; }
+	public DateTime? EndTime { get; set; }
 	public int? ResultCode { get; set; }
 	public string? ResultMessage { get; set; }
 }

@@ -1,22 +1,4 @@
--- INFRA_ELEVAGE : les jobs du JobRunner et les métadonnées MajIC de l'infocentre.
-
--- Les jobs (IJobsRepository) : une colonne par membre de Job.
-CREATE SCHEMA process;
-CREATE TABLE process.JOBS (
-	Id uuid PRIMARY KEY,
-	JobTypeId int NOT NULL,
-	UserCreation uuid NOT NULL,
-	DtCreation timestamptz NOT NULL,
-	LogLevel int NOT NULL,
-	Options varchar(4000) NULL,
-	MailIfSuccess varchar(250) NULL,
-	MailIfFailure varchar(250) NULL,
-	RunnerId uuid NULL,
-	StartTime timestamptz NULL,
-	EndTime timestamptz NULL,
-	ResultCode int NULL,
-	ResultMessage text NULL
-);
+-- INFRA_ELEVAGE : les métadonnées MajIC de l'infocentre (la table des jobs est celle de l'API back-end, créée avec la base).
 
 -- MajIC : un programme a des éléments dans un ordre, un élément a des tables, une table a des instructions SQL dans un ordre.
 CREATE SCHEMA progs;
