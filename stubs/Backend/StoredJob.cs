@@ -11,9 +11,9 @@ public sealed class StoredJob
 	public string? Options { get; init; }
 	public string? MailIfSuccess { get; init; }
 	public string? MailIfFailure { get; init; }
-	public Guid? RunnerId { get; set; }
-	public DateTime? StartTime { get; set; }
-	public DateTime? EndTime { get; set; }
-	public int? ResultCode { get; set; }
-	public string? ResultMessage { get; set; }
+	public Guid? RunnerId { get; init; }
+	public DateTime? StartTime { get; init; }
+	public DateTime? EndTime { get; init; }
+	public int? ResultCode { get; init; }
+	public string? ResultMessage { get; init; }
 }
