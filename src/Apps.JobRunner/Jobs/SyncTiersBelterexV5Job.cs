@@ -7,8 +7,8 @@ using Lordaren.InfraElevage.Process;
 using Lordaren.InfraElevage.Process.DataModels;
 using Lordaren.InfraElevage.Process.StrongIds;
 using GallaTor.Domain.Authorization.StrongIds;
+using GallaTor.Monitoring;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Serilog.Context;
 
 /// <summary>
@@ -36,10 +36,10 @@ public class SyncTiersBelterexV5Job : BaseSyncJob
     /// <param name="serviceProvider">Service provider instance.</param>
     /// <param name="userId">Asking user id.</param>
     /// <param name="jobOptions">Job options (serialized object).</param>
-    /// <param name="logger">Logger instance.</param>
+    /// <param name="progress">Progress tracker.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     /// <returns>Result of job processing.</returns>
-    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string? jobOptions, ILogger logger, CancellationToken cancellationToken)
+    protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
         var requestId = Guid.NewGuid();
         using (LogContext.PushProperty("TaskInfo", $"(Sync tiers BELTEREX to V5:{requestId})"))
@@ -48,13 +48,13 @@ public class SyncTiersBelterexV5Job : BaseSyncJob
             string message;
             JobResultCode code;
 
-            var resSync = await SynchronizeAsync(serviceProvider, logger);
+            var resSync = await SynchronizeAsync(serviceProvider, progress, cancellationToken);
             if (!resSync)
             {
                 res = false;
             }
 
-            resSync = await SynchronizeTiersAsync(serviceProvider, logger);
+            resSync = await SynchronizeTiersAsync(serviceProvider, progress, cancellationToken);
             if (!resSync)
             {
                 res = false;
@@ -65,14 +65,14 @@ public class SyncTiersBelterexV5Job : BaseSyncJob
                 // Success
                 message = "Le processus de synchronisation des tables 'tiers' BELTEREX vers la V5 s'est terminé avec succès.";
                 code = JobResultCode.Success;
-                logger.LogInformation(message);
+                LogInformation(message);
             }
             else
             {
                 // Failed
                 message = "Le processus de synchronisation des tables 'tiers' BELTEREX vers la V5 a rencontré un certain nombre d'erreurs.";
                 code = JobResultCode.TechnicalFailed;
-                logger.LogError(message);
+                LogError(message);
             }
 
             var result = new JobResult(code, message);
@@ -80,10 +80,8 @@ public class SyncTiersBelterexV5Job : BaseSyncJob
         }
     }
 
-    private static async Task<bool> SynchronizeAsync(IServiceProvider serviceProvider, ILogger logger)
+    private async Task<bool> SynchronizeAsync(IServiceProvider serviceProvider, TickProgress progress, CancellationToken cancellationToken)
     {
-        ArgumentNullException.ThrowIfNull(logger);
-
         var dbStore = serviceProvider.GetRequiredService<IDbStore>();
         var dbDest = dbStore.NewWorker<SqlServerDapperWorker>(LordarenDatabases.EdeOld);
         try
@@ -122,7 +120,7 @@ public class SyncTiersBelterexV5Job : BaseSyncJob
                 new(dbSource, "belterex", "RVG_CTRCPB", 94, false),
             };
 
-            var res = await SyncTablesAsync(serviceProvider, tables, dbDest, logger);
+            var res = await SyncTablesAsync(serviceProvider, tables, dbDest, progress, cancellationToken);
 
             dbDest.CompactDatabase(DatabaseShrinkMode.FullCompact, 900);
 

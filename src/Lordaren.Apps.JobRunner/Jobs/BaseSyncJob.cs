@@ -148,7 +148,7 @@ public abstract class BaseSyncJob : BaseJobDefinition
 				if (shrinkDatabase)
 				{
 					progress?.Report();
-					await Task.Delay(60000);
+					await Task.Delay(60000, cancellationToken);
 					progress?.Report();
 					await dbDest.CompactDatabaseAsync(DatabaseShrinkMode.TrimFile, 10800, progress,
 						cancellationToken: cancellationToken);
