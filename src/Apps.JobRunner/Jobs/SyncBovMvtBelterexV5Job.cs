@@ -36,7 +36,7 @@ public class SyncBovMvtBelterexV5Job : BaseSyncJob
     /// <param name="serviceProvider">Service provider instance.</param>
     /// <param name="userId">Asking user id.</param>
     /// <param name="jobOptions">Job options (serialized object).</param>
-    /// <param name="logger">Logger instance.</param>
+    /// <param name="progress">Progress tracker.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     /// <returns>Result of job processing.</returns>
     protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
