@@ -526,7 +526,7 @@ public sealed class OctagriLoader
 			}
 
 			// Obtenir la structure des enregistrements renvoyés par OCTAGRI
-			DebugGetOctragriTableFieldInfo(reader);
+			DebugGetOctagriTableFieldInfo(reader);
 
 			// Initializer un DataTable avec le contenu du reader
 			using var octDataTable = new DataTable();
@@ -676,7 +676,7 @@ public sealed class OctagriLoader
 		_logger.LogInformation("{nbProcessedCommands} / {total} actions exécutées ({taux})", nbProcessedActions, nbTotalActions, tempTaux);
 	}
 
-	private void DebugGetOctragriTableFieldInfo(IDataReader octReader)
+	private void DebugGetOctagriTableFieldInfo(IDataReader octReader)
 	{
 		// Vérifier si debug activé, si non, inutile de l'exécuter
 		if (!_logger.IsEnabled(LogLevel.Debug))

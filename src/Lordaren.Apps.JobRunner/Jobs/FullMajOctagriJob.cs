@@ -9,16 +9,16 @@ using Microsoft.Extensions.Logging;
 
 namespace Lordaren.Apps.JobRunner.Jobs;
 
-public class FullMajOctactriJob : BaseMajOctactriJob
+public class FullMajOctagriJob : BaseMajOctagriJob
 {
-    public FullMajOctactriJob()
+    public FullMajOctagriJob()
         : base(JobType.Create(new JobTypeId(102), 10, "Rechargement OCTAGRI - Mode complet.", "Recharge OCTAGRI en récupérant chaque table de manière complète."))
     {
     }
 
     protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
-        var result = await BaseMajOctactriJob.ReloadOctagriAsync(ModeRechargementOctagri.Full, serviceProvider, Logger, cancellationToken);
+        var result = await BaseMajOctagriJob.ReloadOctagriAsync(ModeRechargementOctagri.Full, serviceProvider, Logger, cancellationToken);
         return result;
     }
 }

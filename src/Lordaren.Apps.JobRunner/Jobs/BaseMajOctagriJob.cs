@@ -8,9 +8,9 @@ using Lordaren.InfraElevage.Process.DataModels;
 
 namespace Lordaren.Apps.JobRunner.Jobs;
 
-public abstract class BaseMajOctactriJob : BaseJobDefinition
+public abstract class BaseMajOctagriJob : BaseJobDefinition
 {
-    protected BaseMajOctactriJob(JobType jobType)
+    protected BaseMajOctagriJob(JobType jobType)
         : base(jobType)
     {
     }

@@ -9,16 +9,16 @@ using Microsoft.Extensions.Logging;
 
 namespace Lordaren.Apps.JobRunner.Jobs;
 
-public class QuickMajOctactriJob : BaseMajOctactriJob
+public class QuickMajOctagriJob : BaseMajOctagriJob
 {
-    public QuickMajOctactriJob()
+    public QuickMajOctagriJob()
         : base(JobType.Create(new JobTypeId(101), 10, "Rechargement OCTAGRI - Mode différentiel.", "Recharge OCTAGRI en récupérant les données modifiées depuis de dernier rechargement."))
     {
     }
 
     protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
-        var result = await BaseMajOctactriJob.ReloadOctagriAsync(ModeRechargementOctagri.Differential, serviceProvider, Logger, cancellationToken);
+        var result = await BaseMajOctagriJob.ReloadOctagriAsync(ModeRechargementOctagri.Differential, serviceProvider, Logger, cancellationToken);
         return result;
     }
 }
