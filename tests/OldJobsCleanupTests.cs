@@ -29,7 +29,7 @@ public class OldJobsCleanupTests
 		foreach (string name in ids.Select(i => $"Job_{i}.log").Append(orphelin).Append("Job_notaguid.log"))
 			await File.WriteAllTextAsync(Path.Combine(logs, name), "log");
 
-		Assert.Equal(new JobResult(JobResultCode.Ok, "Le processus de nettoyage des anciens jobs s'est terminé avec succès."), await host.RunJobAsync(2, "30"));
+		Assert.Equal(new JobResult(JobResultCode.Success, "Le processus de nettoyage des anciens jobs s'est terminé avec succès."), await host.RunJobAsync(2, "30"));
 
 		var repo = host.Services.CreateScope().ServiceProvider.GetRequiredService<Lordaren.InfraElevage.Process.Repositories.IJobsRepository>();
 		bool[] restants = await Task.WhenAll(ids.Select(async i => await repo.GetByIdAsync(new JobId(i)) is not null));
@@ -43,11 +43,11 @@ public class OldJobsCleanupTests
 	{
 		using var host = TestHost.Build();
 
-		Assert.Equal(new JobResult(JobResultCode.JobIsFailed, "Le processus de nettoyage des anciens jobs n'a pas pu se faire car la valeur de l'option "
+		Assert.Equal(new JobResult(JobResultCode.Failed, "Le processus de nettoyage des anciens jobs n'a pas pu se faire car la valeur de l'option "
 			+ "du job 'abc' n'a pas pu être convertie en un nombre de jours."), await host.RunJobAsync(2, "abc"));
 		foreach (string option in new[] { "0", "-3" })
 		{
-			Assert.Equal(new JobResult(JobResultCode.JobIsFailed, "Le processus de nettoyage des anciens jobs n'a pas pu se faire car le nombre de jours "
+			Assert.Equal(new JobResult(JobResultCode.Failed, "Le processus de nettoyage des anciens jobs n'a pas pu se faire car le nombre de jours "
 				+ $"({option}) n'est pas un entier supérieur strict à 0."), await host.RunJobAsync(2, option));
 		}
 	}

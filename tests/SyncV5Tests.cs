@@ -22,7 +22,7 @@ public class SyncV5Tests
 				INSERT INTO progs.MAJIC_TABLES VALUES (1, '2024-03-01', 0, 0); INSERT INTO progs.MAJIC_INSTRUCTIONSQL VALUES (1, 1, '2024-03-01', 0, 0);
 				INSERT INTO belterex.ADR VALUES (9, 'z');"));
 
-		Assert.Equal(new JobResult(JobResultCode.JobIsFailed, "Le processus de synchronisation des tables BELTEREX vers la V5 a rencontré un certain nombre d'erreurs."),
+		Assert.Equal(new JobResult(JobResultCode.Failed, "Le processus de synchronisation des tables BELTEREX vers la V5 a rencontré un certain nombre d'erreurs."),
 			await host.RunJobAsync(502));
 		Assert.Equal("1a 2b | 0 | 2:2024-03-02:2 88:2024-03-01:0 | 1:2:4 | 1.1:2:3", await EtatAsync(host, LordarenDatabases.EdeOld,
 			@"SELECT concat_ws(' | ', (SELECT string_agg(Id || Valeur, ' ' ORDER BY Id) FROM belterex.ADR), (SELECT count(*) FROM belterex.ABO_INTERNET),

@@ -11,10 +11,4 @@ public enum JobResultCode
 	UserRequestCancel = 3,
 	Failed = 4,
 	Error = 5,
-
-	// Synonymes employés par les différentes générations de jobs
-	Ok = Success,
-	Cancelled = UserRequestCancel,
-	JobIsFailed = Failed,
-	TechnicalFailed = Failed,
 }

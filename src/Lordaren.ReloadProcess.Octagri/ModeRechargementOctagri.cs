@@ -12,7 +12,4 @@ public enum ModeRechargementOctagri
 
 	/// <summary>La table est vidée puis rechargée entièrement.</summary>
 	ReloadTotal = 2,
-
-	/// <summary>Synonyme de <see cref="ReloadTotal"/>.</summary>
-	Full = ReloadTotal,
 }

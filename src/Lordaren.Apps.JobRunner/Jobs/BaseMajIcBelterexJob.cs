@@ -49,7 +49,7 @@ public abstract class BaseMajIcBelterexJob : BaseJobDefinition
             catch (OperationCanceledException)
             {
                 message = $"Le processus de rechargement IC BELTEREX [{programmeId.PId}] a été stoppé de manière explicite.";
-                jobResultCode = JobResultCode.Cancelled;
+                jobResultCode = JobResultCode.UserRequestCancel;
                 logger.LogWarning(message);
             }
             catch (Exception ex)
@@ -96,7 +96,7 @@ public abstract class BaseMajIcBelterexJob : BaseJobDefinition
             catch (OperationCanceledException)
             {
                 message = $"Le processus de rechargement IC BELTEREX [Mode Manuel] a été stoppé de manière explicite.";
-                jobResultCode = JobResultCode.Cancelled;
+                jobResultCode = JobResultCode.UserRequestCancel;
                 logger.LogWarning(message);
             }
             catch (Exception ex)

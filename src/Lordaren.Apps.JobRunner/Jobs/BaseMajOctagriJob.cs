@@ -47,7 +47,7 @@ public abstract class BaseMajOctagriJob : BaseJobDefinition
             catch (OperationCanceledException)
             {
                 message = $"Le processus de rechargement OCTAGRI [{modeRechargement}] a été stoppé de manière explicite.";
-                jobResultCode = JobResultCode.Cancelled;
+                jobResultCode = JobResultCode.UserRequestCancel;
                 logger.LogWarning(message);
             }
             catch (Exception ex)

@@ -18,7 +18,7 @@ public class FullMajOctagriJob : BaseMajOctagriJob
 
     protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
-        var result = await BaseMajOctagriJob.ReloadOctagriAsync(ModeRechargementOctagri.Full, serviceProvider, Logger, cancellationToken);
+        var result = await BaseMajOctagriJob.ReloadOctagriAsync(ModeRechargementOctagri.ReloadTotal, serviceProvider, Logger, cancellationToken);
         return result;
     }
 }

@@ -45,7 +45,7 @@ public class OldJobsCleanupJob : BaseJobDefinition
         {
             string message = "Le processus de nettoyage des anciens jobs n'a pas pu se faire car la valeur de l'option "
                              + $"du job '{jobOptions}' n'a pas pu être convertie en un nombre de jours.";
-            JobResultCode jobResultCode = JobResultCode.JobIsFailed;
+            JobResultCode jobResultCode = JobResultCode.Failed;
             LogError(message);
             return new JobResult(jobResultCode, message);
         }
@@ -55,7 +55,7 @@ public class OldJobsCleanupJob : BaseJobDefinition
         {
             string message = "Le processus de nettoyage des anciens jobs n'a pas pu se faire car le nombre de jours "
                              + $"({nbJours}) n'est pas un entier supérieur strict à 0.";
-            JobResultCode jobResultCode = JobResultCode.JobIsFailed;
+            JobResultCode jobResultCode = JobResultCode.Failed;
             LogError(message);
             return new JobResult(jobResultCode, message);            
         }
@@ -71,13 +71,13 @@ public class OldJobsCleanupJob : BaseJobDefinition
         if (!await Task.Run(() => cleaner.NettoyerAnciensJobs(nbJours, cancellationToken)))
         {
             resultMessage = "Le processus de nettoyage des anciens jobs a rencontré une erreur et ne n'est pas terminé correctement.";
-            resultCode = JobResultCode.JobIsFailed;
+            resultCode = JobResultCode.Failed;
             LogError(resultMessage);
         }
         else
         {
             resultMessage = "Le processus de nettoyage des anciens jobs s'est terminé avec succès.";
-            resultCode = JobResultCode.Ok;
+            resultCode = JobResultCode.Success;
             LogInformation(resultMessage);
         }
 

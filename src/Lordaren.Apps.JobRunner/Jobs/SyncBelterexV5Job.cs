@@ -64,13 +64,13 @@ public class SyncBelterexV5Job : BaseSyncJob
         if (res)
         {
             message = "Le processus de synchronisation des tables BELTEREX vers la V5 s'est terminé avec succès.";
-            jobResult = JobResultCode.Ok;
+            jobResult = JobResultCode.Success;
             LogInformation(message);
         }
         else
         {
             message = "Le processus de synchronisation des tables BELTEREX vers la V5 a rencontré un certain nombre d'erreurs.";
-            jobResult = JobResultCode.JobIsFailed;
+            jobResult = JobResultCode.Failed;
             LogError(message);
         }
 

@@ -65,7 +65,7 @@ public class SyncBovMvtBelterexV5Job : BaseSyncJob
             {
                 // Failed
                 message = "Le processus de synchronisation des tables 'bovins/mouvements' BELTEREX vers la V5 a rencontré un certain nombre d'erreurs.";
-                code = JobResultCode.TechnicalFailed;
+                code = JobResultCode.Failed;
                 LogError(message);
             }
 

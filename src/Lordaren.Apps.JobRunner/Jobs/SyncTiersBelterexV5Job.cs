@@ -71,7 +71,7 @@ public class SyncTiersBelterexV5Job : BaseSyncJob
             {
                 // Failed
                 message = "Le processus de synchronisation des tables 'tiers' BELTEREX vers la V5 a rencontré un certain nombre d'erreurs.";
-                code = JobResultCode.TechnicalFailed;
+                code = JobResultCode.Failed;
                 LogError(message);
             }
 
