@@ -21,6 +21,7 @@ using Serilog;
 using Serilog.Events;
 using System.Globalization;
 using System.Net.Http;
+using Lordaren.Apps.JobRunner.Jobs;
 using Lordaren.Apps.JobRunner.Startup;
 using Microsoft.Extensions.DependencyInjection;
 using Exception = System.Exception;
@@ -43,8 +44,7 @@ namespace Lordaren.Apps.JobRunner
         {
             _serviceProvider = serviceProvider;
             _mapper = mapper;
-            var optionsJobRunnerSettings = _serviceProvider.GetService<IOptions<JobRunnerSettings>>();
-            _jobRunnerSettings = optionsJobRunnerSettings.Value;
+            _jobRunnerSettings = _serviceProvider.GetService<IOptions<JobRunnerSettings>>().Value;
 
             CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
         }
@@ -105,7 +105,7 @@ namespace Lordaren.Apps.JobRunner
                         }
 
                         var jobRequest = new JobRequest(
-                            1,
+                            (int)JobTypes.DatabaseMigration,
                             (int)LogLevel.Information,
                             null, 
                             null,
@@ -189,9 +189,8 @@ namespace Lordaren.Apps.JobRunner
             var logFactory = (SerilogFactory)_serviceProvider.GetRequiredService<ILoggerFactory>();
 
             // Configuration du logger du job à partir des options renseignées pour ce job.
-            var jobRunnerSettings = _serviceProvider.GetRequiredService<IOptions<JobRunnerSettings>>().Value;
             var logFile = new JobProcessingLogFile(_serviceProvider, jobView);
-            logFile.Prepare(jobRunnerSettings.LogsDirectory, $"Job_{jobView.Id.JId}.log");
+            logFile.Prepare(_jobRunnerSettings.LogsDirectory, $"Job_{jobView.Id.JId}.log");
             logFactory.RegisterFromDefaultConfiguration("RunJob", lc => lc.WriteTo.File(
                 logFile.FileName,
                 jobView.LogLevel,
@@ -244,8 +243,7 @@ namespace Lordaren.Apps.JobRunner
             var loginSettings = _serviceProvider.GetService<IOptions<SystemSettings>>()!.Value;
             var apiClient = NewJwtApiClient();
             var loginRequest = new LoginRequest("JOB_RUNNER", loginSettings.SysUserLogin, loginSettings.SysUserPassword);
-            var ok = await apiClient.LogInAsync(_apiCallBuilder.Auth.Login(loginRequest), onError);
-            return ok;
+            return await apiClient.LogInAsync(_apiCallBuilder.Auth.Login(loginRequest), onError);
         }
 
         private async Task UpdateJobTypesAsync()

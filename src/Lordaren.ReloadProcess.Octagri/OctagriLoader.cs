@@ -239,8 +239,7 @@ public sealed class OctagriLoader
 		foreach (var idCheptel in idCheptels)
 		{
 			// Objet de vérification des fiches tiers
-			var result = await checker.CheckTiersAsync((TiersId)idCheptel, anoIgnoreSet, cancellationToken);
-			checkResult = result;
+			checkResult = await checker.CheckTiersAsync((TiersId)idCheptel, anoIgnoreSet, cancellationToken);
 
 			if (!checkResult.Passed)
 			{
@@ -608,7 +607,7 @@ public sealed class OctagriLoader
 
 			try
 			{
-				var res = await dbElevage.ExecuteAsync(command);
+				await dbElevage.ExecuteAsync(command);
 			}
 			catch (SqlException e)
 			{

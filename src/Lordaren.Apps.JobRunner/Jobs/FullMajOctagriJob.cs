@@ -18,7 +18,6 @@ public class FullMajOctagriJob : BaseMajOctagriJob
 
     protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
-        var result = await BaseMajOctagriJob.ReloadOctagriAsync(ModeRechargementOctagri.ReloadTotal, serviceProvider, Logger, cancellationToken);
-        return result;
+        return await BaseMajOctagriJob.ReloadOctagriAsync(ModeRechargementOctagri.ReloadTotal, serviceProvider, Logger, cancellationToken);
     }
 }

@@ -21,7 +21,6 @@ public class MajIcBelterexByProgJob : BaseMajIcBelterexJob
 
         var programmeId = new InfraElevage.MajIC.StrongIds.ProgrammeId(jobOptions);
 
-        var result = await BaseMajIcBelterexJob.ReloadIcBelterexAsync(programmeId, userId, serviceProvider, Logger, cancellationToken);
-        return result;
+        return await BaseMajIcBelterexJob.ReloadIcBelterexAsync(programmeId, userId, serviceProvider, Logger, cancellationToken);
     }
 }

@@ -33,7 +33,6 @@ public class MajIcBelterexManualJob : BaseMajIcBelterexJob
             elementIds.Add(elementId);
         }
 
-        var result = await BaseMajIcBelterexJob.ReloadIcBelterexAsync(elementIds, userId, serviceProvider, Logger, cancellationToken);
-        return result;
+        return await BaseMajIcBelterexJob.ReloadIcBelterexAsync(elementIds, userId, serviceProvider, Logger, cancellationToken);
     }
 }

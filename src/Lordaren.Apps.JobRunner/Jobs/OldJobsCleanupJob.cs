@@ -45,9 +45,8 @@ public class OldJobsCleanupJob : BaseJobDefinition
         {
             string message = "Le processus de nettoyage des anciens jobs n'a pas pu se faire car la valeur de l'option "
                              + $"du job '{jobOptions}' n'a pas pu être convertie en un nombre de jours.";
-            JobResultCode jobResultCode = JobResultCode.Failed;
             LogError(message);
-            return new JobResult(jobResultCode, message);
+            return new JobResult(JobResultCode.Failed, message);
         }
         progress?.Report();
 
@@ -55,9 +54,8 @@ public class OldJobsCleanupJob : BaseJobDefinition
         {
             string message = "Le processus de nettoyage des anciens jobs n'a pas pu se faire car le nombre de jours "
                              + $"({nbJours}) n'est pas un entier supérieur strict à 0.";
-            JobResultCode jobResultCode = JobResultCode.Failed;
             LogError(message);
-            return new JobResult(jobResultCode, message);            
+            return new JobResult(JobResultCode.Failed, message);            
         }
         progress?.Report();
 

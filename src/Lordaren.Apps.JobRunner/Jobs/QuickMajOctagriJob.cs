@@ -18,7 +18,6 @@ public class QuickMajOctagriJob : BaseMajOctagriJob
 
     protected override async Task<JobResult> ProcessJobAsync(IServiceProvider serviceProvider, UserId userId, string jobOptions, TickProgress progress, CancellationToken cancellationToken)
     {
-        var result = await BaseMajOctagriJob.ReloadOctagriAsync(ModeRechargementOctagri.Differential, serviceProvider, Logger, cancellationToken);
-        return result;
+        return await BaseMajOctagriJob.ReloadOctagriAsync(ModeRechargementOctagri.Differential, serviceProvider, Logger, cancellationToken);
     }
 }

@@ -69,8 +69,7 @@ public class SyncBovMvtBelterexV5Job : BaseSyncJob
                 LogError(message);
             }
 
-            var result = new JobResult(code, message);
-            return result;
+            return new JobResult(code, message);
         }
     }
 
