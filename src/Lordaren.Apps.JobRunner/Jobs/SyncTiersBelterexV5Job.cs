@@ -75,8 +75,7 @@ public class SyncTiersBelterexV5Job : BaseSyncJob
                 LogError(message);
             }
 
-            var result = new JobResult(code, message);
-            return result;
+            return new JobResult(code, message);
         }
     }
 
